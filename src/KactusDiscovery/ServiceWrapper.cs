@@ -39,11 +39,15 @@ namespace KactusDiscovery
     {
         private readonly OperationDescription operation;
 
+        /// <param name="operation">Operation whose KnownTypes the serializer receives</param>
         public KnownTypesOperationBehavior(OperationDescription operation) : base(operation)
         {
             this.operation = operation;
         }
 
+        /// <summary>
+        /// Builds the serializer with the operation's declared KnownTypes in place of the list given.
+        /// </summary>
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
             return base.CreateSerializer(type, name, ns, operation.KnownTypes);
