@@ -116,9 +116,13 @@ namespace KNmPdfnaBD
         public void Set_Appserver(string valueA, string valueB)
         {
             // The endpoint values are kept so InicializaServer can build a new channel after a
-            // lost connection. Each call here replaces the channel in use.
+            // lost connection. Each call here aborts and replaces the channel in use.
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmPdfnaWCF>(valueA, valueB).Channel;
         }
         #endregion cambio appserver
@@ -400,13 +404,13 @@ namespace KNmPdfnaBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

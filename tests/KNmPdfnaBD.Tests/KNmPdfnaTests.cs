@@ -162,6 +162,10 @@ namespace KNmPdfnaBD.Tests
             object vOwner = null;
             COMException vFalla = Assert.Throws<COMException>(() => vCliente.AS_GetRecords("NoExiste", -1, out vRecs, 0, null, ref vParams, ref vOwner));
             Assert.Equal("Proveedor no encontrado: NoExiste", vFalla.Message);
+
+            host.Close();
+            Assert.Equal(1, vCliente.ProgramLogin(new object[] { "ana" }, out vDataOut, out vError));
+            Assert.NotEmpty(vError);
         }
 
         [Fact]
