@@ -14,7 +14,7 @@ namespace KNmPdfnaBD
         /// <summary>
         /// ACT: 0902
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
         /// <summary>
         /// ACT: 0902
         /// </summary>
@@ -80,7 +80,7 @@ namespace KNmPdfnaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -102,28 +102,28 @@ namespace KNmPdfnaBD
 
         #region cambio appserver
         //Variables globales utilizadas por el metodo
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
 
         /// <summary>
         /// Cambia la direccion a la que apunta el appserver
         /// </summary>
-        /// <param name="valueA">informacion requerida por el appserver</param>
-        /// <param name="valueB"></param>
+        /// <param name="servidor">informacion requerida por el appserver</param>
+        /// <param name="servicio"></param>
 
         //se agrega servidor en la cadena, en produccion apuntaria al url del webservice
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
             // The endpoint values are kept so InicializaServer can build a new channel after a
             // lost connection. Each call here aborts and replaces the channel in use.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IKNmPdfnaWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPdfnaWCF>(servidor, servicio).Channel;
         }
         #endregion cambio appserver
 

@@ -14,15 +14,15 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// Canal creado hacia net.tcp://valueA/valueB.
+        /// Canal creado hacia net.tcp://servidor/servicio.
         /// </summary>
         public T Channel { get; private set; }
 
-        /// <param name="valueA">Servidor del appserver (host:puerto)</param>
-        /// <param name="valueB">Nombre del servicio</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="servidor">Servidor del appserver (host:puerto)</param>
+        /// <param name="servicio">Nombre del servicio</param>
+        public ServiceWrapper(string servidor, string servicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             KnownTypesOperationBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }

@@ -26,12 +26,12 @@ namespace AppServer
 
         #region Arranque
         /// <summary>
-        /// Abre el servicio en net.tcp://valueA/valueB, la direccion que arma ServiceWrapper.
+        /// Abre el servicio en net.tcp://servidor/servicio, la direccion que arma ServiceWrapper.
         /// </summary>
-        public static ServiceHost Start(string valueA, string valueB)
+        public static ServiceHost Start(string servidor, string servicio)
         {
             ServiceHost host = new ServiceHost(typeof(AppServer));
-            host.AddServiceEndpoint(typeof(IKNmPdfnaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + "/" + valueB);
+            host.AddServiceEndpoint(typeof(IKNmPdfnaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + servidor + "/" + servicio);
             KnownTypesOperationBehavior.Apply(host.Description.Endpoints[0].Contract);
             host.Open();
             return host;
